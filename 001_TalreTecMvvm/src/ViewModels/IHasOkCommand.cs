@@ -1,0 +1,12 @@
+using TalreTec.Mvvm.Commands;
+
+namespace TalreTec.Mvvm.ViewModels
+{
+	/// <summary>
+	/// For screens confirmed by an OK action.
+	/// </summary>
+	public interface IHasOkCommand
+	{
+		ICommand OkCommand { get; }
+	}
+}
