@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
@@ -71,6 +72,23 @@ namespace TalreTec.Mvvm.ViewModels
         {
             var eventArgs = new System.ComponentModel.PropertyChangedEventArgs(propertyName);
             _propertyChanged?.Invoke(this, eventArgs);
+        }
+
+        /// <summary>
+        /// Stores the value and raises the change with both states, unless it equals the field.
+        /// </summary>
+        /// <param name="field">The backing field.</param>
+        /// <param name="value">The new value.</param>
+        /// <param name="propertyName">Name of the property.</param>
+        protected void SetProperty<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+        {
+            if (EqualityComparer<T>.Default.Equals(field, value))
+            {
+                return;
+            }
+            object before = field;
+            field = value;
+            OnPropertyChanged(propertyName, before, value);
         }
 
         #endregion
