@@ -81,6 +81,19 @@ namespace TalreTec.Tests.Mvvm
             Assert.Null(command.CancelCommand);
             Assert.True(command.CanExecute(null));
             Assert.Equal(new object[] { true, false }, executing);
+
+            var polling = new Command(async (x, ct) =>
+            {
+                while (true)
+                {
+                    ct.ThrowIfCancellationRequested();
+                    await Task.Delay(10);
+                }
+            });
+            run = polling.ExecuteAsync(null);
+            await polling.CancelCommand.ExecuteAsync(null);
+            await run;
+            Assert.True(polling.CanExecute(null));
         }
     }
 }

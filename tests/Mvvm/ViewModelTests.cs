@@ -7,7 +7,9 @@ using System.Linq;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
+using System.Threading;
 using System.Threading.Tasks;
+using TalreTec.Mvvm.Samples;
 using TalreTec.Mvvm.ViewModels;
 using Xunit;
 
@@ -56,6 +58,21 @@ namespace TalreTec.Tests.Mvvm
             Assert.Empty(errors.GetErrors(nameof(Person.Name)));
             Assert.True(valid.Last());
             Assert.Empty(errors.GetErrors("Unknown"));
+            Assert.Empty(errors.GetErrors(null));
+
+            var slow = new Slow();
+            slow.Name = "a";
+            await slow.Entered.WaitAsync(TimeSpan.FromSeconds(10));
+            slow.Name = "b";
+            await slow.Entered.WaitAsync(TimeSpan.FromSeconds(10));
+            check = slow.WhenHasErrorsChanged.FirstAsync().ToTask(TaskPoolScheduler.Default);
+            slow.Gates[1].SetResult(true);
+            await check;
+            check = slow.WhenHasErrorsChanged.FirstAsync().ToTask(TaskPoolScheduler.Default);
+            slow.Gates[0].SetResult(true);
+            await check;
+
+            Assert.Equal(new[] { "taken" }, ((INotifyDataErrorInfo)slow).GetErrors(nameof(Slow.Name)));
         }
 
         [Fact]
@@ -93,6 +110,23 @@ namespace TalreTec.Tests.Mvvm
             child.Name = "Alice";
             await check;
             Assert.False(people.HasErrors);
+
+            source.Clear();
+            var listChecks = 0;
+            using (people.WhenHasErrorsChanged.Subscribe(x => listChecks++))
+            {
+                check = Checked(child, true);
+                child.Name = "";
+                await check;
+            }
+            Assert.Equal(0, listChecks);
+
+            var pair = new Pair();
+            var mate = new Pair();
+            check = Checked(pair, false);
+            pair.Other = mate;
+            mate.Other = pair;
+            await check;
         }
 
         [Fact]
@@ -105,6 +139,7 @@ namespace TalreTec.Tests.Mvvm
             person.R.Add("Title", "Someone");
             person.R.Add("Title", "Anyone");
             Assert.Equal("Anyone", person.R["Title"]);
+            Assert.Equal("TalreTec_Mvvm_Samples_Pair_Title", new Pair().R["Title"]);
         }
 
         [Fact]
@@ -173,12 +208,55 @@ namespace TalreTec.Tests.Mvvm
                 propertyName == nameof(Person) && string.IsNullOrEmpty(Person?.Name) ? new[] { "no name" } : new string[0];
         }
 
+        private sealed class Slow : ViewModel
+        {
+            private string _name;
+
+            public string Name
+            {
+                get { return _name; }
+                set { SetProperty(ref _name, value); }
+            }
+
+            public SemaphoreSlim Entered { get; } = new SemaphoreSlim(0);
+
+            public List<TaskCompletionSource<bool>> Gates { get; } = new List<TaskCompletionSource<bool>>();
+
+            protected override async Task<IEnumerable> GetErrorsAsync(string propertyName)
+            {
+                if (propertyName != nameof(Name))
+                    return new string[0];
+                var gate = new TaskCompletionSource<bool>();
+                Gates.Add(gate);
+                Entered.Release();
+                await gate.Task;
+                return new[] { "taken" };
+            }
+        }
+
         private sealed class People : ReadOnlyListViewModel<Person>
         {
             public People(ObservableCollection<Person> source) : base(source) { }
 
             protected override IEnumerable GetErrors(string propertyName) =>
                 propertyName == nameof(Count) && this.Any(x => string.IsNullOrEmpty(x.Name)) ? new[] { "no name" } : new string[0];
+        }
+    }
+}
+
+namespace TalreTec.Mvvm.Samples
+{
+    /// <summary>
+    /// Lies outside the test assembly's namespace and may hold another of its kind.
+    /// </summary>
+    public sealed class Pair : ViewModel
+    {
+        private Pair _other;
+
+        public Pair Other
+        {
+            get { return _other; }
+            set { SetProperty(ref _other, value); }
         }
     }
 }

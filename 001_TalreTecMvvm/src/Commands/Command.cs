@@ -40,7 +40,7 @@ namespace TalreTec.Mvvm.Commands
         }
 
         /// <summary>
-        /// Explicit async void for the interface; exceptions other than TaskCanceledException
+        /// Explicit async void for the interface; exceptions other than OperationCanceledException
         /// raised by the action are not caught here.
         /// </summary>
         async void System.Windows.Input.ICommand.Execute(object parameter)
@@ -175,7 +175,7 @@ namespace TalreTec.Mvvm.Commands
                 // Try to execute.
                 await _executeAction.Invoke(parameter, cts.Token);
             }
-            catch (TaskCanceledException)
+            catch (OperationCanceledException)
             {
                 // Good job.
             }

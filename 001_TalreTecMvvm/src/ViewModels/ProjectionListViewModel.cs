@@ -15,6 +15,11 @@ namespace TalreTec.Mvvm.ViewModels
 
         private readonly IList<TItem> _source;
 
+        /// <summary>
+        /// The items as they stood after the last change, so a reset can detach those it removed.
+        /// </summary>
+        private IList<TItem> _attached = new List<TItem>();
+
         #endregion
 
         #region Ctor
@@ -55,15 +60,18 @@ namespace TalreTec.Mvvm.ViewModels
                         foreach (object @new in e.NewItems)
                             AttachToThis(@new);
 
-                    // A reset carries no item lists, so every item still in the source is attached
-                    // again.
+                    // A reset carries no item lists, so the items seen before it are detached and
+                    // every item still in the source is attached again.
                     if (e.Action == NotifyCollectionChangedAction.Reset)
                     {
+                        foreach (TItem x in _attached)
+                            DetachFromThis(x);
                         foreach (TItem x in _source)
                         {
                             AttachToThis(x);
                         }
                     }
+                    _attached = new List<TItem>(_source);
 
                     // Fire event.
                     OnCollectionChanged(s, e);

@@ -44,7 +44,9 @@ namespace TalreTec.Mvvm.ViewModels
 			public Resources(System.Type type)
 				: this(
 					GetResourceManagerFor(type),
-					type.FullName.Replace(type.GetTypeInfo().Assembly.GetName().Name, "").Substring(1))
+					type.FullName.StartsWith(type.GetTypeInfo().Assembly.GetName().Name + ".")
+						? type.FullName.Substring(type.GetTypeInfo().Assembly.GetName().Name.Length + 1)
+						: type.FullName)
 			{
 				_resources = new Dictionary<string, string>();
 			}

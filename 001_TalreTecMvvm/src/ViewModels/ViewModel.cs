@@ -102,19 +102,30 @@ namespace TalreTec.Mvvm.ViewModels
 		async Task IAssertable.AssertAsync()
 		{
 			// Owners are checked first, so a parent's errors are refreshed before this one raises
-			// its own events.
-			foreach (var owner in _owners.OfType<IAssertable>())
-				await owner.AssertAsync();
+			// its own events. A check that comes back here through a cycle of owners returns at once.
+			if (_isAssertingOwners)
+				return;
+			_isAssertingOwners = true;
+			try
+			{
+				foreach (var owner in _owners.OfType<IAssertable>())
+					await owner.AssertAsync();
+			}
+			finally
+			{
+				_isAssertingOwners = false;
+			}
 
 			var before = HasErrors;
 
-			// Synchronous errors come before asynchronous ones in each list; the list is cleared
-			// first so older errors never linger.
+			// Synchronous errors come before asynchronous ones in each list; the list is replaced,
+			// only cleared once both are known, so an overlapping check never adds to it meanwhile.
 			foreach (var propertyError in _propertyErrors)
 			{
+				var errors = GetErrors(propertyError.Key).OfType<object>().ToList();
+				errors.AddRange((await GetErrorsAsync(propertyError.Key)).OfType<object>());
 				propertyError.Value.Clear();
-				propertyError.Value.AddRange(GetErrors(propertyError.Key).OfType<object>());
-				propertyError.Value.AddRange((await GetErrorsAsync(propertyError.Key)).OfType<object>());
+				propertyError.Value.AddRange(errors);
 			}
 
 			// HasErrors is raised before ErrorsChanged, and always, even when the value did not
@@ -161,7 +172,7 @@ namespace TalreTec.Mvvm.ViewModels
 		/// Unknown names yield an empty sequence rather than an error.
 		/// </summary>
 		IEnumerable INotifyDataErrorInfo.GetErrors(string propertyName) =>
-			_propertyErrors.TryGetValue(propertyName, out var errors)
+			_propertyErrors.TryGetValue(propertyName ?? string.Empty, out var errors)
 				? errors
 				: Enumerable.Empty<object>();
 
@@ -332,6 +343,7 @@ namespace TalreTec.Mvvm.ViewModels
 		private readonly IDictionary<string, Collection<object>> _propertyErrors;
 		private readonly WeakReferenceList<IAssertable> _owners;
 		private readonly IDisposable _disposable;
+		private bool _isAssertingOwners;
 
 		#endregion Private fields
 	}
