@@ -13,6 +13,6 @@ public static class IEnumerableExtensions
         this IEnumerable<TItem> source)
     {
         return source.OrderBy(
-            x => (int?) (x as IHasPriority)?.Priority ?? 0);
+            x => (x as IHasPriority)?.Priority ?? 0);
     }
 }

@@ -75,7 +75,7 @@ namespace TalreTec.Mvvm.ViewModels
 						value = ResourceManager.GetString(path);
 
 					// A missing text shows its resource path, so gaps are visible on screen.
-					return value ?? $"{path}";
+					return value ?? path;
 				}
 			}
 

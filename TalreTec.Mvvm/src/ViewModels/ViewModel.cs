@@ -72,7 +72,7 @@ namespace TalreTec.Mvvm.ViewModels
 			// check, run on the dispatcher.
 			_disposable =
 				WhenPropertyChanged
-					.Where(x => x != "HasErrors")
+					.Where(x => x != nameof(HasErrors))
 					.Throttle(TimeSpan.FromMilliseconds(100))
 					.ObserveOn(Dispatcher)
 					.Subscribe(async x => await AssertAsync());
