@@ -27,13 +27,13 @@ namespace TalreTec.Mvvm
 
             // The lambda reads returnValue when it runs, not when it is created, so it sees the
             // subscription once Subscribe has returned.
-            returnValue = source.Subscribe(u =>
+            returnValue = source.Subscribe(value =>
             {
-                var target2 = weakRef.TryGetTarget();
+                var liveTarget = weakRef.TryGetTarget();
 
-                if (target2 != null)
+                if (liveTarget != null)
                 {
-                    action(target2, u);
+                    action(liveTarget, value);
                 }
                 else
                 {
